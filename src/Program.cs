@@ -131,7 +131,7 @@ namespace ResearchDbImport
             Console.WriteLine("Source Folder Name - Import all the files with in the directory");
             Console.WriteLine("-s will be ignored");
             Console.WriteLine("-h");
-            Console.WriteLine(" usage - -s");
+            Console.WriteLine(" usage - -h");
             Console.WriteLine("Show help");
             Console.WriteLine("-h will ignore all other command line options");
         }

@@ -1,0 +1,9 @@
+namespace ResearchDB
+{
+    public enum enProgress
+    {
+        SkippedData,
+        Dates,
+        DSID
+    }
+}

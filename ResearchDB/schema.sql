@@ -1,0 +1,12 @@
+CREATE TABLE DataSeries
+(
+    DSID TEXT PRIMARY KEY
+);
+
+CREATE TABLE DataValue
+(
+    DSID TEXT NOT NULL REFERENCES DataSeries(DSID),
+    ValueDate TEXT NOT NULL,
+    Value REAL NOT NULL,
+    PRIMARY KEY (DSID, ValueDate)
+);
