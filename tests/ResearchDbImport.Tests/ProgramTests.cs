@@ -114,16 +114,11 @@ namespace ResearchDbImport.Tests
         {
             using (Process process = Start("-h -w"))
             {
-                string output = "";
-                while (!output.Contains("Press Any Key to Return"))
-                {
-                    output += process.StandardOutput.ReadLine() + "\n";
-                }
-                Assert.Contains("Result 0", output);
-                Assert.False(process.WaitForExit(500));
+                Assert.False(process.WaitForExit(1500));
 
                 process.StandardInput.WriteLine();
                 Assert.True(process.WaitForExit(10000));
+                Assert.Contains("Result 0\nPress Any Key to Return", process.StandardOutput.ReadToEnd());
             }
         }
 
