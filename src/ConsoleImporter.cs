@@ -76,19 +76,25 @@ namespace ResearchDbImport
 
                 if (tw != null)
                 {
-                    // Disposing closes the writer and flushes the log; an exception earlier skips
-                    // this, and the catch returns 5.
+                    // Disposing closes the writer and flushes the log; after an exception the catch
+                    // does it.
                     using (tw)
                     {
                         
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 // Any exception, including a bad output path or a failing import, collapses to
-                // code 5.
+                // code 5; its message is shown and, once the log is open, logged.
                 result = 5;
+                Console.WriteLine(ex.Message);
+                if (tw != null)
+                {
+                    tw.WriteLine(ex.Message);
+                    tw.Dispose();
+                }
             }
             return result;
         }

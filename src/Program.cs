@@ -16,10 +16,11 @@ namespace ResearchDbImport
             ConsoleColor currentForeground = Console.ForegroundColor;
             ShowHeader();
             StringBuilder sb = new StringBuilder();
-            // Arguments are joined with no separator, so paths arrive without spaces and the
-            // string is then re-split on '-'.
+            // Each argument starting with '-' begins a new line; the others are joined with spaces,
+            // so a path keeps its spaces and hyphens.
             foreach (string s in args)
             {
+                sb.Append(s.StartsWith("-") ? "\n" : " ");
                 sb.Append(s);
             }
 
@@ -28,8 +29,6 @@ namespace ResearchDbImport
             ConsoleImporter ci = new ConsoleImporter();
            
 
-            // Any '-' inside a path also starts a new switch, so a path holding a hyphen is cut at
-            // that point and its tail is read as another switch.
             CommandSwitches cs =   ProcessArgs(sb.ToString());
             if (cs.isHelp == true)
             {
@@ -58,10 +57,9 @@ namespace ResearchDbImport
 
         private static CommandSwitches ProcessArgs(string args)
         {
-            // Empty pieces (leading '-' or "--") are dropped, so s[0] below always has a
-            // character.
-            string[] sarr = args.Split('-');
-            var items = from a in sarr where !string.IsNullOrEmpty(a) select a;
+            // Leading '-' are cut and empty pieces dropped, so s[0] below always has a character.
+            string[] sarr = args.Split('\n');
+            var items = from a in sarr let p = a.TrimStart('-') where !string.IsNullOrEmpty(p) select p;
             CommandSwitches result = new CommandSwitches();
             foreach (string s in items)
             {
@@ -72,10 +70,10 @@ namespace ResearchDbImport
                 switch (char.ToUpper(c))
                 {
                     case 'S':
-                        result.SourceFilePath = s.Substring(1);
+                        result.SourceFilePath = s.Substring(1).Trim();
                         break;
                     case 'O':
-                        result.OutputFilePath = s.Substring(1);
+                        result.OutputFilePath = s.Substring(1).Trim();
                         break;
                     case 'H':
                         result.isHelp = true;
@@ -87,7 +85,7 @@ namespace ResearchDbImport
                         result.WaitForKeyPress = true;
                         break;
                     case 'F':
-                        result.SourceFolder = s.Substring(1);
+                        result.SourceFolder = s.Substring(1).Trim();
                         result.isFolder = true;
                         break;
                     case 'A':

@@ -15,8 +15,8 @@ namespace ResearchDbImport.Tests
     {
         private const string DataFile = "Date,GDP,CPI,UNKNOWN\n\n2024-01-31,100.5,2.5,7\n2024-02-29,n/a,2.75,8\nnotadate,1,2,3\n2024-03-31,abc\n";
 
-        // Paths must hold no '-', since the program splits its joined arguments on it.
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "rdb" + Path.GetRandomFileName().Replace(".", ""));
+        // A space and a '-' in every path, passed unquoted, so each switch's value spans arguments.
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "rdb data-" + Path.GetRandomFileName().Replace(".", ""));
 
         public ProgramTests()
         {
@@ -202,7 +202,9 @@ namespace ResearchDbImport.Tests
             Assert.Contains("empty.csv has no header", File.ReadAllText(PathOf("import.log")));
 
             File.WriteAllText(PathOf("data.csv"), DataFile);
-            Assert.Equal(5, Run("-s " + PathOf("data.csv") + " -o " + PathOf("import.log")).Code);
+            (code, output) = Run("-s " + PathOf("data.csv") + " -o " + PathOf("import.log"));
+            Assert.Equal(5, code);
+            Assert.Contains("Processing " + PathOf("data.csv"), File.ReadAllText(PathOf("import.log")));
         }
     }
 }
