@@ -202,8 +202,7 @@ namespace ResearchDbImport.Tests
             Assert.Contains("empty.csv has no header", File.ReadAllText(PathOf("import.log")));
 
             File.WriteAllText(PathOf("data.csv"), DataFile);
-            (code, output) = Run("-s " + PathOf("data.csv") + " -o " + PathOf("import.log"));
-            Assert.Equal(5, code);
+            Assert.Equal(5, Run("-s " + PathOf("data.csv") + " -o " + PathOf("import.log")).Code);
             Assert.Contains("Processing " + PathOf("data.csv"), File.ReadAllText(PathOf("import.log")));
         }
     }
