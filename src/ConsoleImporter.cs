@@ -30,7 +30,6 @@ namespace ResearchDbImport
             ConsoleError = enImportError.NoError;
 
 
-            ConsoleColor currentForeground = Console.ForegroundColor;
             try
             {
 
