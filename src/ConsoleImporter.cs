@@ -285,20 +285,20 @@ namespace ResearchDbImport
         /// Callback from the importer; only skipped-data, date and DSID events are logged, others
         /// are ignored.
         /// </summary>
-        private void ProgressChanged(int ProgressPercentage, object arg)
+        private void ProgressChanged(int progress, object arg)
         {
             // Guards calls arriving before the log writer exists.
             if (tw != null)
             {
-                if (ProgressPercentage == (int)enProgress.SkippedData)
+                if (progress == (int)enProgress.SkippedData)
                 {
                     tw.WriteLine("{0}", arg.ToString());
                 }
-                if (ProgressPercentage == (int)enProgress.Dates)
+                if (progress == (int)enProgress.Dates)
                 {
                     tw.WriteLine("\t\t{0}", arg.ToString() );
                 }
-                if (ProgressPercentage == (int)enProgress.DSID)
+                if (progress == (int)enProgress.DSID)
                 {
                     tw.WriteLine("\t\t{0}", arg.ToString());
                 }
